@@ -136,9 +136,10 @@ namespace DalviZo
 
         private static bool IsFalse(string v) { return v != null && new[] { "false", "0", "no", "n" }.Contains(v.Trim().ToLowerInvariant()); }
         /// <summary>
-        /// Matches any letters followed by a colon and a slash, such as http:/ or https:/.
+        /// Matches two or more letters followed by a colon and a slash, such as http:/ or https:/;
+        /// a drive letter such as C:/ stays a local path.
         /// </summary>
-        private static bool IsUrl(string s) { return Regex.IsMatch(s, @"^[a-z]+:/", RegexOptions.IgnoreCase); }
+        private static bool IsUrl(string s) { return Regex.IsMatch(s, @"^[a-z]{2,}:/", RegexOptions.IgnoreCase); }
 
         /// <summary>Prva mapa ispod nadređene mape, ili null.</summary>
         private static string GetTopFolder(string fullPath, string parentDir)
