@@ -72,12 +72,12 @@ namespace DalviZo
             foreach (var rule in Rules)
                 if (rule.Item1.Any(k => key.Contains(k)))
                 {
-                    Look on = Make(rule.Item2, rule.Item3);
+                    Look look = Make(rule.Item2, rule.Item3);
                     // A shape is only looked up after a rule has matched, and it is parsed anew on
                     // every Pick.
                     foreach (var sh in Shapes)
-                        if (sh.Item1.Any(k => key.Contains(k))) { Geometry g = Geometry.Parse(sh.Item2); g.Freeze(); on.Shape = g; break; }
-                    return on;
+                        if (sh.Item1.Any(k => key.Contains(k))) { Geometry g = Geometry.Parse(sh.Item2); g.Freeze(); look.Shape = g; break; }
+                    return look;
                 }
 
             int h = 0;
@@ -91,12 +91,12 @@ namespace DalviZo
         private static Look Make(string glyph, string hex)
         {
             Color c = (Color)ColorConverter.ConvertFromString(hex);
-            var on = new SolidColorBrush(c);
+            var foreground = new SolidColorBrush(c);
             // The background keeps the colour but uses an alpha of 36 out of 255.
-            var off = new SolidColorBrush(Color.FromArgb(36, c.R, c.G, c.B));
+            var background = new SolidColorBrush(Color.FromArgb(36, c.R, c.G, c.B));
             // Frozen brushes are immutable and can be shared across cards and threads.
-            on.Freeze(); off.Freeze();
-            return new Look { Glyph = glyph, Foreground = on, Background = off };
+            foreground.Freeze(); background.Freeze();
+            return new Look { Glyph = glyph, Foreground = foreground, Background = background };
         }
 
         private static readonly string[] Palette =
