@@ -28,7 +28,7 @@ namespace DalviZo
         {
             // Parent of baseDir, used only to find each entry's top folder; for example baseDir
             // C:\Apps\Menu gives C:\Apps.
-            string dir = Path.GetFullPath(Path.Combine(baseDir, ".."));
+            string parentDir = Path.GetFullPath(Path.Combine(baseDir, ".."));
             XDocument doc = Xml.LoadTolerant(file);   // encoding, UTF-8 BOM i <?xml ...?> deklaracija
             List<Company> companies = new List<Company>();
             // Ljuska živi unutar Syrovia ID launchera: <sso/> u korijenu efu.xml.
@@ -95,7 +95,7 @@ namespace DalviZo
                             // remotedirectory iz <rsync> ima prednost pred mapom izračunatom iz puta.
                             TopFolder = url ? null
                                 : !string.IsNullOrWhiteSpace(remoteDir) ? remoteDir.Trim().Trim('/', '\\')
-                                : GetTopFolder(full, dir)
+                                : GetTopFolder(full, parentDir)
                         });
                         // Installed state is read once here, as each entry is created.
                         g.Apps[g.Apps.Count - 1].RefreshState();
